@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SpartanMod.Survivors.Spartan.Components
+{
+    internal class SpartanWeaponComponent : MonoBehaviour
+    {
+        void Awake()
+        {
+        }
+    }
+}
