@@ -10,6 +10,7 @@ using BepInEx.Configuration;
 using EntityStates;
 using RoR2;
 using RoR2.Skills;
+using SpartanMod.Modules;
 using SpartanMod.Modules.Characters;
 using SpartanMod.Survivors.Spartan.Components;
 using SpartanMod.Survivors.Spartan.SkillStates;
@@ -409,6 +410,7 @@ namespace SpartanMod.Survivors.Spartan
         private void AddHooks()
         {
             SpartanAegis.Init();
+            SpartanGaitSpeed.Initialize();
             Spartan.Components.BashRechargeQueue.Init();
             Spartan.Components.ShieldWallArena.Init();
             // This stat handler runs on every stat recalculation for every body, not only

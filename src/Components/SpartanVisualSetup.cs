@@ -164,7 +164,8 @@ public static bool Apply(CharacterModel model) {
         // none, so they render where the old model did.
         int visualLayer = oldRenderers.Length > 0 ? oldRenderers[0].gameObject.layer : model.gameObject.layer;
         foreach (var transform in visual.GetComponentsInChildren<Transform>(true)) transform.gameObject.layer = visualLayer;
-        foreach (var transform in sourceArmature.GetComponentsInChildren<Transform>(true)) transform.gameObject.layer = visualLayer;
+        // Moved hurtboxes keep their own layer so hits still find them.
+        foreach (var transform in sourceArmature.GetComponentsInChildren<Transform>(true)) if (!transform.GetComponent<HurtBox>()) transform.gameObject.layer = visualLayer;
 
         // The legacy Sucker rig stays in the hierarchy for bone/attachment compatibility, but its final skinner must not render.
         foreach (var renderer in oldRenderers)
@@ -365,15 +366,5 @@ static void MoveAttachment(Transform attachment, Transform oldRoot, Dictionary<s
     for (var ancestor = attachment.parent; ancestor && ancestor != oldRoot; ancestor = ancestor.parent)
         if (bones.TryGetValue(ancestor.name, out var bone)) { attachment.SetParent(bone, true); return; }
 }
-}
-/// <summary>
-/// Null entries, such as destroyed renderers, are skipped.
-/// </summary>
-class SpartanLegacyRendererGuard : MonoBehaviour {
-    [SerializeField] internal Renderer[] renderers;
-    void LateUpdate() {
-        if (renderers == null) return;
-        foreach (var renderer in renderers) if (renderer) renderer.enabled = false;
-    }
 }
 }

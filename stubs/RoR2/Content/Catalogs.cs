@@ -1,0 +1,394 @@
+// Stand-in for the game (RoR2): the content catalogs (bodies, masters, survivors, skills, states, buffs, effects,
+// unlockables, projectiles) filled from the loaded content packs, and the definitions only they hold.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RoR2.Projectile;
+using RoR2.Skills;
+using UnityEngine;
+
+namespace RoR2
+{
+    public enum SurvivorIndex
+    {
+        None = -1
+    }
+
+    public enum UnlockableIndex
+    {
+        None = -1
+    }
+
+    public partial class SurvivorDef : ScriptableObject
+    {
+        public string cachedName;
+        public GameObject bodyPrefab;
+        public GameObject displayPrefab;
+        public Color primaryColor;
+        public string displayNameToken;
+        public string descriptionToken;
+        public string outroFlavorToken;
+        public string mainEndingEscapeFailureFlavorToken;
+        public float desiredSortPosition;
+        public UnlockableDef unlockableDef;
+        public bool hidden;
+        public SurvivorIndex survivorIndex = SurvivorIndex.None;
+    }
+
+    public partial class UnlockableDef : ScriptableObject
+    {
+        public string cachedName;
+        public string nameToken;
+        public Sprite achievementIcon;
+        public bool hidden;
+        public UnlockableIndex index = UnlockableIndex.None;
+        public Func<string> getHowToUnlockString;
+        public Func<string> getUnlockedString;
+    }
+
+    public partial class EffectDef
+    {
+        public GameObject prefab;
+        public EffectIndex index = EffectIndex.Invalid;
+        public string prefabName;
+        public EffectComponent prefabEffectComponent;
+        public VFXAttributes prefabVfxAttributes;
+        public string spawnSoundEventName;
+        public Func<EffectData, bool> cullMethod;
+
+        public EffectDef()
+        {
+        }
+
+        public EffectDef(GameObject prefab)
+        {
+            this.prefab = prefab;
+            prefabName = prefab ? prefab.name : null;
+            prefabEffectComponent = prefab ? prefab.GetComponent<EffectComponent>() : null;
+            prefabVfxAttributes = prefab ? prefab.GetComponent<VFXAttributes>() : null;
+        }
+    }
+
+    public static partial class BodyCatalog
+    {
+        private static GameObject[] bodyPrefabs = new GameObject[0];
+
+        public static int bodyCount => bodyPrefabs.Length;
+        public static IEnumerable<GameObject> allBodyPrefabs => bodyPrefabs;
+
+        public static void SetBodyPrefabs(GameObject[] prefabs)
+        {
+            bodyPrefabs = prefabs.Where(p => p).ToArray();
+            for (int i = 0; i < bodyPrefabs.Length; i++)
+            {
+                CharacterBody body = bodyPrefabs[i].GetComponent<CharacterBody>();
+                if (body)
+                {
+                    body.bodyIndex = (BodyIndex)i;
+                }
+            }
+        }
+
+        public static GameObject GetBodyPrefab(BodyIndex index) =>
+            (int)index >= 0 && (int)index < bodyPrefabs.Length ? bodyPrefabs[(int)index] : null;
+
+        public static string GetBodyName(BodyIndex index)
+        {
+            GameObject prefab = GetBodyPrefab(index);
+            return prefab ? prefab.name : null;
+        }
+
+        public static BodyIndex FindBodyIndex(string bodyName)
+        {
+            for (int i = 0; i < bodyPrefabs.Length; i++)
+            {
+                if (bodyPrefabs[i].name == bodyName)
+                {
+                    return (BodyIndex)i;
+                }
+            }
+            return BodyIndex.None;
+        }
+
+        public static BodyIndex FindBodyIndex(GameObject bodyObject)
+        {
+            CharacterBody body = bodyObject ? bodyObject.GetComponent<CharacterBody>() : null;
+            return body ? body.bodyIndex : BodyIndex.None;
+        }
+
+        public static GameObject FindBodyPrefab(string bodyName) => GetBodyPrefab(FindBodyIndex(bodyName));
+    }
+
+    public static partial class MasterCatalog
+    {
+        private static GameObject[] masterPrefabs = new GameObject[0];
+
+        public static IEnumerable<GameObject> allMasters => masterPrefabs;
+
+        public static void SetEntries(GameObject[] prefabs)
+        {
+            masterPrefabs = prefabs.Where(p => p).ToArray();
+        }
+
+        public static int FindMasterIndex(string name) => Array.FindIndex(masterPrefabs, p => p.name == name);
+
+        public static int FindMasterIndex(GameObject prefab) => Array.IndexOf(masterPrefabs, prefab);
+
+        public static GameObject GetMasterPrefab(int index) =>
+            index >= 0 && index < masterPrefabs.Length ? masterPrefabs[index] : null;
+
+        public static GameObject FindMasterPrefab(string name) => GetMasterPrefab(FindMasterIndex(name));
+
+    }
+
+    public static partial class SurvivorCatalog
+    {
+        private static SurvivorDef[] survivorDefs = new SurvivorDef[0];
+
+        public static int survivorCount => survivorDefs.Length;
+        public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
+        public static IEnumerable<SurvivorDef> orderedSurvivorDefs => survivorDefs.OrderBy(s => s.desiredSortPosition);
+
+        public static void SetSurvivorDefs(SurvivorDef[] defs)
+        {
+            survivorDefs = defs.Where(d => d).ToArray();
+            for (int i = 0; i < survivorDefs.Length; i++)
+            {
+                survivorDefs[i].survivorIndex = (SurvivorIndex)i;
+                if (string.IsNullOrEmpty(survivorDefs[i].cachedName))
+                {
+                    survivorDefs[i].cachedName = survivorDefs[i].name;
+                }
+            }
+        }
+
+        public static SurvivorDef GetSurvivorDef(SurvivorIndex index) =>
+            (int)index >= 0 && (int)index < survivorDefs.Length ? survivorDefs[(int)index] : null;
+
+        public static SurvivorIndex FindSurvivorIndex(string name)
+        {
+            SurvivorDef def = FindSurvivorDef(name);
+            return def ? def.survivorIndex : SurvivorIndex.None;
+        }
+
+        public static SurvivorDef FindSurvivorDef(string name) =>
+            survivorDefs.FirstOrDefault(s => s.cachedName == name || s.name == name);
+
+        public static SurvivorDef FindSurvivorDefFromBody(GameObject bodyPrefab) =>
+            survivorDefs.FirstOrDefault(s => s.bodyPrefab == bodyPrefab);
+
+    }
+
+    public static partial class BuffCatalog
+    {
+        private static BuffDef[] buffDefs = new BuffDef[0];
+
+        public static int buffCount => buffDefs.Length;
+        public static IEnumerable<BuffDef> allBuffDefs => buffDefs;
+
+        public static void SetBuffDefs(BuffDef[] defs)
+        {
+            buffDefs = defs.Where(d => d).ToArray();
+        }
+
+        public static int FindBuffIndex(BuffDef def) => Array.IndexOf(buffDefs, def);
+
+        public static BuffDef GetBuffDef(int index) => index >= 0 && index < buffDefs.Length ? buffDefs[index] : null;
+
+        public static BuffDef FindBuffDef(string name) => buffDefs.FirstOrDefault(b => b.name == name);
+    }
+
+    public static partial class EffectCatalog
+    {
+        private static EffectDef[] entries = new EffectDef[0];
+
+        public static int effectCount => entries.Length;
+        public static IEnumerable<EffectDef> allEffectDefs => entries;
+
+        public static void SetEntries(EffectDef[] defs)
+        {
+            entries = defs.Where(d => d != null && d.prefab).ToArray();
+            for (int i = 0; i < entries.Length; i++)
+            {
+                entries[i].index = (EffectIndex)i;
+                entries[i].prefabName = entries[i].prefabName ?? entries[i].prefab.name;
+                EffectComponent component = entries[i].prefab.GetComponent<EffectComponent>();
+                if (component)
+                {
+                    component.effectIndex = (EffectIndex)i;
+                }
+            }
+        }
+
+        public static EffectDef GetEffectDef(EffectIndex index) =>
+            (int)index >= 0 && (int)index < entries.Length ? entries[(int)index] : null;
+
+        public static EffectIndex FindEffectIndexFromPrefab(GameObject prefab)
+        {
+            int index = Array.FindIndex(entries, e => e.prefab == prefab);
+            return index < 0 ? EffectIndex.Invalid : (EffectIndex)index;
+        }
+    }
+
+    public static partial class UnlockableCatalog
+    {
+        private static UnlockableDef[] unlockableDefs = new UnlockableDef[0];
+
+        public static int unlockableCount => unlockableDefs.Length;
+        public static IEnumerable<UnlockableDef> allUnlockables => unlockableDefs;
+
+        public static void SetUnlockableDefs(UnlockableDef[] defs)
+        {
+            unlockableDefs = defs.Where(d => d).ToArray();
+            for (int i = 0; i < unlockableDefs.Length; i++)
+            {
+                unlockableDefs[i].index = (UnlockableIndex)i;
+                if (string.IsNullOrEmpty(unlockableDefs[i].cachedName))
+                {
+                    unlockableDefs[i].cachedName = unlockableDefs[i].name;
+                }
+            }
+        }
+
+        public static UnlockableDef GetUnlockableDef(string name) =>
+            name == null ? null : unlockableDefs.FirstOrDefault(u => u.cachedName == name);
+
+        public static UnlockableDef GetUnlockableDef(UnlockableIndex index) =>
+            (int)index >= 0 && (int)index < unlockableDefs.Length ? unlockableDefs[(int)index] : null;
+    }
+
+    public static partial class SkillCatalog
+    {
+        private static SkillDef[] skillDefs = new SkillDef[0];
+        private static SkillFamily[] skillFamilies = new SkillFamily[0];
+
+        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
+        public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
+        public static int skillCount => skillDefs.Length;
+
+        public static void SetSkillDefs(SkillDef[] defs, SkillFamily[] families)
+        {
+            skillDefs = defs.Where(d => d).ToArray();
+            skillFamilies = families.Where(f => f).ToArray();
+        }
+
+        public static SkillDef GetSkillDef(int index) => index >= 0 && index < skillDefs.Length ? skillDefs[index] : null;
+
+        public static int FindSkillIndexByName(string name) => Array.FindIndex(skillDefs, d => d.skillName == name || d.name == name);
+
+        public static SkillDef FindSkillDef(string name) => GetSkillDef(FindSkillIndexByName(name));
+
+        public static SkillFamily GetSkillFamily(int index) => index >= 0 && index < skillFamilies.Length ? skillFamilies[index] : null;
+    }
+
+    public static partial class ProjectileCatalog
+    {
+        private static GameObject[] projectilePrefabs = new GameObject[0];
+
+        public static int projectileCount => projectilePrefabs.Length;
+
+        public static void SetProjectilePrefabs(GameObject[] prefabs)
+        {
+            projectilePrefabs = prefabs.Where(p => p).ToArray();
+        }
+
+        public static int GetProjectileIndex(GameObject prefab) => Array.IndexOf(projectilePrefabs, prefab);
+
+        public static GameObject GetProjectilePrefab(int index) =>
+            index >= 0 && index < projectilePrefabs.Length ? projectilePrefabs[index] : null;
+
+        public static int FindProjectileIndex(string name) => Array.FindIndex(projectilePrefabs, p => p.name == name);
+    }
+
+    public static partial class EntityStateCatalog
+    {
+        private static Type[] stateTypes = new Type[0];
+
+        public static IEnumerable<Type> allStateTypes => stateTypes;
+
+        public static void SetStateTypes(Type[] types)
+        {
+            stateTypes = types.Where(t => t != null).Distinct().ToArray();
+        }
+
+        public static int GetStateIndex(Type type) => Array.IndexOf(stateTypes, type);
+
+        public static Type GetStateType(int index) => index >= 0 && index < stateTypes.Length ? stateTypes[index] : null;
+
+        public static bool IsRegistered(Type type) => Array.IndexOf(stateTypes, type) >= 0;
+    }
+
+    public static partial class GameEndingCatalog
+    {
+        private static GameEndingDef[] gameEndingDefs = new GameEndingDef[0];
+
+        public static IEnumerable<GameEndingDef> allGameEndingDefs => gameEndingDefs;
+
+        public static void SetGameEndingDefs(GameEndingDef[] defs)
+        {
+            gameEndingDefs = defs.Where(d => d).ToArray();
+        }
+
+        public static GameEndingDef FindGameEndingDef(string name) => gameEndingDefs.FirstOrDefault(d => d.cachedName == name);
+    }
+
+    public partial class ModelSkinController : MonoBehaviour
+    {
+        public SkinDef[] skins = new SkinDef[0];
+        public int currentSkinIndex = -1;
+        public CharacterModel characterModel;
+
+        private void Awake()
+        {
+            characterModel = GetComponent<CharacterModel>();
+        }
+    }
+
+    public partial class SkinDef : ScriptableObject
+    {
+        public SkinDef[] baseSkins = new SkinDef[0];
+        public Sprite icon;
+        public string nameToken;
+        public UnlockableDef unlockableDef;
+        public GameObject rootObject;
+        public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
+    }
+
+    // Item display rules per model (placeholder: holds its rules, nothing is displayed).
+    public partial class ItemDisplayRuleSet : ScriptableObject
+    {
+        public partial struct KeyAssetRuleGroup
+        {
+            public UnityEngine.Object keyAsset;
+            public DisplayRuleGroup displayRuleGroup;
+        }
+
+        public KeyAssetRuleGroup[] keyAssetRuleGroups = new KeyAssetRuleGroup[0];
+
+        public void GenerateRuntimeValues()
+        {
+        }
+    }
+
+    public partial struct DisplayRuleGroup
+    {
+        public ItemDisplayRule[] rules;
+        public bool isEmpty => rules == null || rules.Length == 0;
+    }
+
+    public enum ItemDisplayRuleType
+    {
+        ParentedPrefab,
+        LimbMask
+    }
+
+    public partial struct ItemDisplayRule
+    {
+        public ItemDisplayRuleType ruleType;
+        public GameObject followerPrefab;
+        public string childName;
+        public Vector3 localPos;
+        public Vector3 localAngles;
+        public Vector3 localScale;
+    }
+}
