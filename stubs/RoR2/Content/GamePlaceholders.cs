@@ -209,13 +209,16 @@ namespace RoR2
             locator.utility = SkillSlotWith(body, "Utility", Skill(name + "Utility", fire, "Weapon", 1, 6f));
             locator.special = SkillSlotWith(body, "Special", Skill(name + "Special", fire, "Weapon", 1, 10f));
 
+            // The model stands on the body's feet, half the capsule's height below its centre.
             GameObject modelBase = Child(body, "ModelBase");
+            modelBase.transform.localPosition = new Vector3(0f, -0.91f, 0f);
             GameObject model = Child(modelBase, "mdl" + name.Replace("Body", ""));
             CharacterModel characterModel = model.AddComponent<CharacterModel>();
             characterModel.body = characterBody;
             model.AddComponent<ChildLocator>();
             HurtBoxGroup group = model.AddComponent<HurtBoxGroup>();
             GameObject hurtBoxObject = Child(model, "HurtBox", LayerIndex.entityPrecise.intVal);
+            hurtBoxObject.transform.localPosition = new Vector3(0f, 0.91f, 0f);
             CapsuleCollider hurtCollider = hurtBoxObject.AddComponent<CapsuleCollider>();
             hurtCollider.radius = 0.5f;
             hurtCollider.height = 1.82f;
