@@ -159,7 +159,9 @@ namespace RoR2.CharacterAI
             input.moveVector = move * driver.moveInputScale;
             input.sprint.PushState(driver.shouldSprint);
             bool press = driver.buttonPressType != AISkillDriver.ButtonPressType.Abstain;
-            if (driver.buttonPressType == AISkillDriver.ButtonPressType.TapContinuous)
+            // A skill that needs a fresh press is tapped: pressed on one step, released on the next.
+            GenericSkill drivenSkill = GetSkill(driver.skillSlot);
+            if (driver.buttonPressType == AISkillDriver.ButtonPressType.TapContinuous || (press && drivenSkill && drivenSkill.mustKeyPress))
             {
                 press = !GetButton(input, driver.skillSlot).down;
             }
