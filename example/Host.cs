@@ -258,6 +258,13 @@ namespace SpartanExample
                     (m.state != null ? m.state.GetType().Name : "none"))) + "]");
                 text.AppendLine(string.Join("; ", parts));
             }
+            // Projectiles in flight or stuck (e.g. thrown spears).
+            foreach (RoR2.Projectile.ProjectileController projectile in InstanceTracker.GetInstancesList<RoR2.Projectile.ProjectileController>().ToArray())
+            {
+                var stick = projectile ? projectile.GetComponent<RoR2.Projectile.ProjectileStickOnImpact>() : null;
+                if (projectile) text.AppendLine(projectile.name + "; owner " + (projectile.owner ? projectile.owner.name : "-") + "; pos " + V(projectile.transform.position) +
+                    "; " + (stick && stick.stuck ? "stuck in " + (stick.stuckBody ? stick.stuckBody.name : stick.victim.name) : "flying"));
+            }
             return text.ToString();
         }
 

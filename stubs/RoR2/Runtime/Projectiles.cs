@@ -138,6 +138,9 @@ namespace RoR2.Projectile
             lastPosition = current;
             ProjectileStickOnImpact stick = GetComponent<ProjectileStickOnImpact>();
             if (stick && stick.stuck) return;
+            // A rigidbody that detects no collisions has no impacts either.
+            Rigidbody body = GetComponent<Rigidbody>();
+            if (body && !body.detectCollisions) return;
             Vector3 path = current - previous;
             float distance = path.magnitude;
             float radius = ImpactRadius();
