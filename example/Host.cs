@@ -289,7 +289,7 @@ namespace SpartanExample
                         return true;
                     case "enemy":
                     case "ally":
-                        string masterName = GamePlaceholders.MonsterMasterName;
+                        string masterName = words.Length > 4 ? words[4] : GamePlaceholders.MonsterMasterName;
                         TeamIndex team = command == "enemy" ? TeamIndex.Monster : TeamIndex.Player;
                         CharacterMaster master = SpawnMaster(masterName, team, ParseVector(words, 1));
                         Output.WriteLine("Spawned " + master.GetBody().name + " (" + team + ") at " + V(master.GetBody().transform.position));
