@@ -377,8 +377,8 @@ namespace UnityEngine
 
     public static partial class SystemInfo
     {
-        // Headless: no graphics device, so GPU-only paths are skipped.
-        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
+        // A device is reported (as on a player's machine) so effect materials are built; nothing is drawn.
+        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Direct3D11;
     }
 
     public partial class Sprite : Object
