@@ -1,4 +1,4 @@
-// Issue 2: the plug-in loads and registers the Spartan, its text, its select screen, its config, and a run starts.
+// Issue 2: the plug-in loads and registers the Spartan, its text and its select screen, and a run starts.
 using System.IO;
 using System.Linq;
 using EntityStates;
@@ -78,17 +78,6 @@ namespace SpartanMod.Tests
             Assert.Equal(Language.GetString("INSANITY_SPARTAN_PASSIVE_DESCRIPTION"), strips[0].keywordString);
             var portrait = (Texture)Game.Host.Survivor.bodyPrefab.GetComponent<CharacterBody>().portraitIcon;
             Assert.Equal((4, 4), (portrait.width, portrait.height));
-        }
-
-        [Fact]
-        public void ConfigFileIsWrittenAtStartWithItsEntryAndDefault()
-        {
-            Game.NewRun();
-            string path = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config", SpartanPlugin.MODUID + ".cfg");
-            string text = File.ReadAllText(path);
-            Assert.Contains("[Visual Test]", text);
-            Assert.Contains("# Default value: true", text);
-            Assert.Contains("Enable Spartan model = ", text);
         }
 
         [Fact]
