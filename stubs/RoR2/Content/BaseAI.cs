@@ -56,18 +56,12 @@ namespace RoR2.CharacterAI
         public bool selectionRequiresAimTarget;
         public int maxTimesSelected = -1;
         public TargetType moveTargetType = TargetType.CurrentEnemy;
-        public bool activationRequiresTargetLoS;
-        public bool activationRequiresAimTargetLoS;
         public bool activationRequiresAimConfirmation;
         public MovementType movementType = MovementType.ChaseMoveTarget;
         public float moveInputScale = 1f;
         public AimType aimType = AimType.AtMoveTarget;
-        public bool ignoreNodeGraph;
         public bool shouldSprint;
-        public bool shouldFireEquipment;
-        public bool shouldTapButton;
         public ButtonPressType buttonPressType = ButtonPressType.Hold;
-        public float driverUpdateTimerOverride = -1f;
         public bool resetCurrentEnemyOnNextDriverSelection;
         public bool noRepeat;
         public AISkillDriver nextHighPriorityOverride;

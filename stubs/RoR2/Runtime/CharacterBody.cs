@@ -50,14 +50,7 @@ namespace RoR2
         public enum BodyFlags : uint
         {
             None = 0,
-            IgnoreFallDamage = 1u << 0,
-            Mechanical = 1u << 1,
-            Masterless = 1u << 2,
-            ImmuneToGoo = 1u << 3,
-            IgnoreItemUpdates = 1u << 4,
-            SprintAnyDirection = 1u << 5,
-            HasBackstabPassive = 1u << 9,
-            ImmuneToExecutes = 1u << 16
+            IgnoreFallDamage = 1u << 0
         }
 
         public enum HullClassification

@@ -10,11 +10,7 @@ namespace RoR2
         Generic = 0,
         NonLethal = 1u << 0,
         BypassArmor = 1u << 1,
-        ResetCooldownsOnKill = 1u << 2,
-        SlowOnHit = 1u << 3,
         Stun1s = 1u << 5,
-        BypassBlock = 1u << 6,
-        Silent = 1u << 10,
         FallDamage = 1u << 20
     }
 

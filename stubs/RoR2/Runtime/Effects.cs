@@ -16,10 +16,8 @@ namespace RoR2
         public Color color = Color.white;
         public float genericFloat;
         public uint genericUInt;
-        public bool genericBool;
         public Vector3 start;
         public GameObject rootObject;
-        public int modelChildIndex = -1;
 
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
