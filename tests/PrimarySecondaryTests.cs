@@ -162,8 +162,10 @@ namespace SpartanMod.Tests
             Assert.Equal(DamageSource.Secondary, inside.healthComponent.lastDamageReport.damageInfo.damageType.damageSource);
             Assert.True(inside.HasBuff(RoR2Content.Buffs.Pulverized));
             Assert.InRange(inside.GetBuffTimeLeft(RoR2Content.Buffs.Pulverized), 7.9f, 8f);
+            Assert.Equal(-60f, inside.armor);
             Assert.Equal(0f, Game.Lost(outside));
             Assert.False(outside.HasBuff(RoR2Content.Buffs.Pulverized));
+            Assert.Equal(0f, outside.armor);
             // Knocked up and away from the user.
             Vector3 v = inside.characterMotor.velocity;
             Assert.True(v.y > 5f && v.x > 5f && v.z > 5f);

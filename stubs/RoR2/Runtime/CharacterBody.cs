@@ -355,7 +355,7 @@ namespace RoR2
             critMultiplier = 2f + args.critDamageMultAdd;
 
             float armorValue = baseArmor + levelArmor * levelBonus + args.armorAdd;
-            if (HasBuff(RoR2Content.Buffs.Pulverized)) armorValue -= 20f;
+            if (HasBuff(RoR2Content.Buffs.Pulverized)) armorValue -= 60f;
             armor = armorValue * (1f + args.armorMultAdd);
 
             cooldownScale = Mathf.Max(0f, 1f + args.cooldownMultAdd);
