@@ -113,9 +113,7 @@ namespace EntityStates
         public float baseDuration = 2f;
         public float recoilAmplitude = 1f;
         public string attackSoundString;
-        public float projectilePitchBonus;
         public float baseDelayBeforeFiringProjectile;
-        public string targetMuzzle;
         public float bloom;
         public float stopwatch;
         public float duration;

@@ -70,12 +70,6 @@ namespace EntityStates
             return model ? model.GetComponent<Animator>() : null;
         }
 
-        public ChildLocator GetModelChildLocator()
-        {
-            Transform model = GetModelTransform();
-            return model ? model.GetComponent<ChildLocator>() : null;
-        }
-
         // Animation playback does nothing in the stand-in.
         public void PlayAnimation(string layerName, string animationStateName)
         {
@@ -137,33 +131,11 @@ namespace EntityStates
             if (characterDirection) characterDirection.forward = aimRay.direction;
             if (characterBody) characterBody.SetAimTimer(duration);
         }
-
-        public void SmallHop(CharacterMotor motor, float smallHopVelocity)
-        {
-            if (!motor) return;
-            motor.Motor.ForceUnground(0.1f);
-            motor.velocity = new Vector3(motor.velocity.x, Mathf.Max(motor.velocity.y, smallHopVelocity), motor.velocity.z);
-        }
     }
 
     public partial class BaseSkillState : BaseState
     {
         public GenericSkill activatorSkillSlot;
-
-        public bool IsKeyDownAuthority()
-        {
-            SkillLocator locator = skillLocator;
-            InputBankTest bank = inputBank;
-            if (!locator || !bank || !activatorSkillSlot) return false;
-            switch (locator.FindSkillSlot(activatorSkillSlot))
-            {
-                case SkillSlot.Primary: return bank.skill1.down;
-                case SkillSlot.Secondary: return bank.skill2.down;
-                case SkillSlot.Utility: return bank.skill3.down;
-                case SkillSlot.Special: return bank.skill4.down;
-                default: return false;
-            }
-        }
     }
 
     public partial class Idle : EntityState

@@ -31,23 +31,14 @@ namespace KinematicCharacterController
         // Seconds left during which the body may not be grounded (read by the character motor).
         public float mustUngroundTimer;
 
-        public Vector3 TransientPosition => transform.position;
-
         public void ForceUnground(float time = 0.1f)
         {
             mustUngroundTimer = Mathf.Max(mustUngroundTimer, time);
         }
 
-        public bool MustUnground() => mustUngroundTimer > 0f;
-
         public void SetPosition(Vector3 position, bool bypassInterpolation = true)
         {
             transform.position = position;
-        }
-
-        public void SetRotation(Quaternion rotation, bool bypassInterpolation = true)
-        {
-            transform.rotation = rotation;
         }
     }
 }

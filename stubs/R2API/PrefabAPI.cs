@@ -28,7 +28,5 @@ namespace R2API
                 networkPrefabs.Add(prefab);
             }
         }
-
-        public static bool IsPrefabHashed(GameObject prefab) => networkPrefabs.Contains(prefab);
     }
 }

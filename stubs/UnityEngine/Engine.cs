@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine): the host loop (Engine, stand-in only), Time, Debug, Application
+// Stand-in for the engine (UnityEngine): the host loop (Engine, stand-in only), Time, Debug
 using System;
 using System.Collections.Generic;
 
@@ -122,10 +122,5 @@ namespace UnityEngine
         public static void Log(object message) => Console.Out.WriteLine("[Info] " + message);
         public static void LogWarning(object message) => Console.Out.WriteLine("[Warning] " + message);
         public static void LogError(object message) => Console.Out.WriteLine("[Error] " + message);
-    }
-
-    public static partial class Application
-    {
-        public static bool isPlaying => true;
     }
 }

@@ -12,16 +12,8 @@ namespace UnityEngine.Networking
         public static void Spawn(GameObject obj) { }
     }
 
-    public partial struct NetworkInstanceId
-    {
-        public uint Value { get; internal set; }
-        public override string ToString() => Value.ToString();
-    }
-
     public partial class NetworkIdentity : MonoBehaviour
     {
-        public NetworkInstanceId netId => new NetworkInstanceId { Value = (uint)GetInstanceID() };
-        public bool isServer => NetworkServer.active;
     }
 
     public partial class NetworkWriter

@@ -20,8 +20,6 @@ namespace UnityEngine
             set { if (this is Component c && (object)c.gameObjectField != null) c.gameObjectField.objectName = value; else objectName = value; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         public static implicit operator bool(Object o) => (object)o != null && !o.destroyed;
 
         public static bool operator ==(Object a, Object b)

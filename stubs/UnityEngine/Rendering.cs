@@ -21,7 +21,6 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
 
     public partial class Renderer : Component
     {
@@ -89,8 +88,6 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-        public SkinQuality quality { get; set; }
         public Bounds localBounds { get => localBounds_ ?? (sharedMesh ? sharedMesh.bounds : default); set => localBounds_ = value; }
         internal override Bounds localBoundsInternal => localBounds;
     }
@@ -355,7 +352,6 @@ namespace UnityEngine
         Color[] Pixels => pixels != null && pixels.Length == w * h ? pixels : (pixels = new Color[w * h]);
         public Color[] GetPixels() => (Color[])Pixels.Clone();
         public void SetPixels(Color[] colors) { Array.Copy(colors, Pixels, Math.Min(colors.Length, w * h)); }
-        public Color GetPixel(int x, int y) => Pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void Apply() { }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public bool Reinitialize(int width, int height) { w = width; h = height; pixels = null; return true; }

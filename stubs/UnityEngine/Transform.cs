@@ -17,7 +17,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => localPositionField; set => localPositionField = value; }
         public Quaternion localRotation { get => localRotationField; set => localRotationField = value.normalized; }
         public Vector3 localScale { get => localScaleField; set => localScaleField = value; }
-        public Vector3 localEulerAngles { get => localRotationField.eulerAngles; set => localRotationField = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -67,8 +66,6 @@ namespace UnityEngine
             return new Vector3(v.x * Inv(localScaleField.x), v.y * Inv(localScaleField.y), v.z * Inv(localScaleField.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.position = position;
@@ -78,7 +75,6 @@ namespace UnityEngine
         public Transform parent { get => parentField; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t.parentField != null) t = t.parentField; return t; } }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public bool IsChildOf(Transform parent)
         {

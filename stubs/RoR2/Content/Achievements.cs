@@ -56,16 +56,12 @@ namespace RoR2
     {
         private static AchievementDef[] achievementDefs = new AchievementDef[0];
 
-        public static int achievementCount => achievementDefs.Length;
         public static IEnumerable<AchievementDef> allAchievementDefs => achievementDefs;
 
         public static event Action onAchievementsRegistered;
 
         public static AchievementDef GetAchievementDef(string identifier) =>
             achievementDefs.FirstOrDefault(d => d.identifier == identifier);
-
-        public static AchievementDef GetAchievementDefFromUnlockable(string unlockableName) =>
-            achievementDefs.FirstOrDefault(d => d.unlockableRewardIdentifier == unlockableName);
 
         internal static void OnContentLoaded()
         {
@@ -277,7 +273,6 @@ namespace RoR2
         public readonly UserAchievementManager achievementManager;
         public CharacterMaster cachedMaster;
         public CharacterBody cachedBody { get; private set; }
-        public GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
 
         public event Action onBodyChanged;
         public event Action onMasterChanged;
@@ -377,10 +372,7 @@ namespace RoR2
     {
         public string cachedName;
         public bool isWin;
-        public bool showCredits;
         public string endingTextToken;
-        public Color backgroundColor;
-        public int gameEndingIndex;
     }
 
     public static partial class RoR2Content
@@ -407,8 +399,6 @@ namespace RoR2
     public partial class RuleBook
     {
         public DifficultyIndex difficulty = DifficultyIndex.Normal;
-
-        public DifficultyIndex FindDifficulty() => difficulty;
     }
 
     public partial class RunReport
@@ -441,14 +431,11 @@ namespace RoR2
         public DifficultyIndex selectedDifficulty = DifficultyIndex.Normal;
         public RuleBook ruleBook = new RuleBook();
         public float startTime;
-        public int stageClearCount;
         public bool isGameOverServer { get; private set; }
         public GameEndingDef gameOverEnding { get; private set; }
         public RunReport runReport { get; private set; }
 
         public float time => Time.time - startTime;
-        public float difficultyCoefficient => 1f + 0.0506f * DifficultyCatalog.GetDifficultyDef(selectedDifficulty).scalingValue * time / 60f;
-        public float compensatedDifficultyCoefficient => difficultyCoefficient;
 
         // Starts a new run (ends the previous one without a report).
         public static Run Begin(DifficultyIndex difficulty)
@@ -493,8 +480,6 @@ namespace RoR2
             onClientGameOverGlobal?.Invoke(this, runReport);
         }
 
-        public void End(GameEndingDef gameEndingDef) => BeginGameOver(gameEndingDef);
-
         private void OnDestroy()
         {
             if (instance == this)
@@ -523,9 +508,6 @@ namespace RoR2.Achievements
         public bool meetsBodyRequirement => requiredBodyIndex == BodyIndex.None ||
             (localUser != null && localUser.cachedBody && localUser.cachedBody.bodyIndex == requiredBodyIndex);
 
-        public bool isUserAlive => localUser != null && localUser.cachedBody && localUser.cachedBody.healthComponent &&
-            localUser.cachedBody.healthComponent.alive;
-
         public virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
 
         public virtual void OnInstall()
@@ -550,8 +532,6 @@ namespace RoR2.Achievements
                 OnBodyRequirementBroken();
             }
         }
-
-        public virtual float ProgressForAchievement() => 0f;
 
         public virtual void OnBodyRequirementMet()
         {

@@ -44,7 +44,6 @@ namespace RoR2.CharacterAI
         public SkillSlot skillSlot = SkillSlot.None;
         public SkillDef requiredSkill;
         public bool requireSkillReady;
-        public bool requireEquipmentReady;
         public float minUserHealthFraction = float.NegativeInfinity;
         public float maxUserHealthFraction = float.PositiveInfinity;
         public float minTargetHealthFraction = float.NegativeInfinity;
@@ -53,18 +52,13 @@ namespace RoR2.CharacterAI
         public float maxDistance = float.PositiveInfinity;
         public bool selectionRequiresTargetLoS;
         public bool selectionRequiresOnGround;
-        public bool selectionRequiresAimTarget;
         public int maxTimesSelected = -1;
         public TargetType moveTargetType = TargetType.CurrentEnemy;
-        public bool activationRequiresAimConfirmation;
         public MovementType movementType = MovementType.ChaseMoveTarget;
         public float moveInputScale = 1f;
         public AimType aimType = AimType.AtMoveTarget;
         public bool shouldSprint;
         public ButtonPressType buttonPressType = ButtonPressType.Hold;
-        public bool resetCurrentEnemyOnNextDriverSelection;
-        public bool noRepeat;
-        public AISkillDriver nextHighPriorityOverride;
         public int timesSelected;
     }
 
@@ -76,10 +70,6 @@ namespace RoR2.CharacterAI
         public AISkillDriver[] skillDrivers = new AISkillDriver[0];
         public CharacterBody currentEnemy;
         public AISkillDriver skillDriverEvaluation;
-        public bool fullVision = true;
-        public float aimVectorMaxSpeed = 360f;
-
-        public string selectedSkilldriverName => skillDriverEvaluation ? skillDriverEvaluation.customName : null;
 
         private void Awake()
         {

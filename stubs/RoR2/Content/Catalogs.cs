@@ -42,8 +42,6 @@ namespace RoR2
         public Sprite achievementIcon;
         public bool hidden;
         public UnlockableIndex index = UnlockableIndex.None;
-        public Func<string> getHowToUnlockString;
-        public Func<string> getUnlockedString;
     }
 
     public partial class EffectDef
@@ -53,8 +51,6 @@ namespace RoR2
         public string prefabName;
         public EffectComponent prefabEffectComponent;
         public VFXAttributes prefabVfxAttributes;
-        public string spawnSoundEventName;
-        public Func<EffectData, bool> cullMethod;
 
         public EffectDef()
         {
@@ -73,9 +69,6 @@ namespace RoR2
     {
         private static GameObject[] bodyPrefabs = new GameObject[0];
 
-        public static int bodyCount => bodyPrefabs.Length;
-        public static IEnumerable<GameObject> allBodyPrefabs => bodyPrefabs;
-
         public static void SetBodyPrefabs(GameObject[] prefabs)
         {
             bodyPrefabs = prefabs.Where(p => p).ToArray();
@@ -91,12 +84,6 @@ namespace RoR2
 
         public static GameObject GetBodyPrefab(BodyIndex index) =>
             (int)index >= 0 && (int)index < bodyPrefabs.Length ? bodyPrefabs[(int)index] : null;
-
-        public static string GetBodyName(BodyIndex index)
-        {
-            GameObject prefab = GetBodyPrefab(index);
-            return prefab ? prefab.name : null;
-        }
 
         public static BodyIndex FindBodyIndex(string bodyName)
         {
@@ -123,8 +110,6 @@ namespace RoR2
     {
         private static GameObject[] masterPrefabs = new GameObject[0];
 
-        public static IEnumerable<GameObject> allMasters => masterPrefabs;
-
         public static void SetEntries(GameObject[] prefabs)
         {
             masterPrefabs = prefabs.Where(p => p).ToArray();
@@ -145,9 +130,7 @@ namespace RoR2
     {
         private static SurvivorDef[] survivorDefs = new SurvivorDef[0];
 
-        public static int survivorCount => survivorDefs.Length;
         public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
-        public static IEnumerable<SurvivorDef> orderedSurvivorDefs => survivorDefs.OrderBy(s => s.desiredSortPosition);
 
         public static void SetSurvivorDefs(SurvivorDef[] defs)
         {
@@ -161,49 +144,21 @@ namespace RoR2
                 }
             }
         }
-
-        public static SurvivorDef GetSurvivorDef(SurvivorIndex index) =>
-            (int)index >= 0 && (int)index < survivorDefs.Length ? survivorDefs[(int)index] : null;
-
-        public static SurvivorIndex FindSurvivorIndex(string name)
-        {
-            SurvivorDef def = FindSurvivorDef(name);
-            return def ? def.survivorIndex : SurvivorIndex.None;
-        }
-
-        public static SurvivorDef FindSurvivorDef(string name) =>
-            survivorDefs.FirstOrDefault(s => s.cachedName == name || s.name == name);
-
-        public static SurvivorDef FindSurvivorDefFromBody(GameObject bodyPrefab) =>
-            survivorDefs.FirstOrDefault(s => s.bodyPrefab == bodyPrefab);
-
     }
 
     public static partial class BuffCatalog
     {
         private static BuffDef[] buffDefs = new BuffDef[0];
 
-        public static int buffCount => buffDefs.Length;
-        public static IEnumerable<BuffDef> allBuffDefs => buffDefs;
-
         public static void SetBuffDefs(BuffDef[] defs)
         {
             buffDefs = defs.Where(d => d).ToArray();
         }
-
-        public static int FindBuffIndex(BuffDef def) => Array.IndexOf(buffDefs, def);
-
-        public static BuffDef GetBuffDef(int index) => index >= 0 && index < buffDefs.Length ? buffDefs[index] : null;
-
-        public static BuffDef FindBuffDef(string name) => buffDefs.FirstOrDefault(b => b.name == name);
     }
 
     public static partial class EffectCatalog
     {
         private static EffectDef[] entries = new EffectDef[0];
-
-        public static int effectCount => entries.Length;
-        public static IEnumerable<EffectDef> allEffectDefs => entries;
 
         public static void SetEntries(EffectDef[] defs)
         {
@@ -219,22 +174,12 @@ namespace RoR2
                 }
             }
         }
-
-        public static EffectDef GetEffectDef(EffectIndex index) =>
-            (int)index >= 0 && (int)index < entries.Length ? entries[(int)index] : null;
-
-        public static EffectIndex FindEffectIndexFromPrefab(GameObject prefab)
-        {
-            int index = Array.FindIndex(entries, e => e.prefab == prefab);
-            return index < 0 ? EffectIndex.Invalid : (EffectIndex)index;
-        }
     }
 
     public static partial class UnlockableCatalog
     {
         private static UnlockableDef[] unlockableDefs = new UnlockableDef[0];
 
-        public static int unlockableCount => unlockableDefs.Length;
         public static IEnumerable<UnlockableDef> allUnlockables => unlockableDefs;
 
         public static void SetUnlockableDefs(UnlockableDef[] defs)
@@ -262,42 +207,21 @@ namespace RoR2
         private static SkillDef[] skillDefs = new SkillDef[0];
         private static SkillFamily[] skillFamilies = new SkillFamily[0];
 
-        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
-        public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
-        public static int skillCount => skillDefs.Length;
-
         public static void SetSkillDefs(SkillDef[] defs, SkillFamily[] families)
         {
             skillDefs = defs.Where(d => d).ToArray();
             skillFamilies = families.Where(f => f).ToArray();
         }
-
-        public static SkillDef GetSkillDef(int index) => index >= 0 && index < skillDefs.Length ? skillDefs[index] : null;
-
-        public static int FindSkillIndexByName(string name) => Array.FindIndex(skillDefs, d => d.skillName == name || d.name == name);
-
-        public static SkillDef FindSkillDef(string name) => GetSkillDef(FindSkillIndexByName(name));
-
-        public static SkillFamily GetSkillFamily(int index) => index >= 0 && index < skillFamilies.Length ? skillFamilies[index] : null;
     }
 
     public static partial class ProjectileCatalog
     {
         private static GameObject[] projectilePrefabs = new GameObject[0];
 
-        public static int projectileCount => projectilePrefabs.Length;
-
         public static void SetProjectilePrefabs(GameObject[] prefabs)
         {
             projectilePrefabs = prefabs.Where(p => p).ToArray();
         }
-
-        public static int GetProjectileIndex(GameObject prefab) => Array.IndexOf(projectilePrefabs, prefab);
-
-        public static GameObject GetProjectilePrefab(int index) =>
-            index >= 0 && index < projectilePrefabs.Length ? projectilePrefabs[index] : null;
-
-        public static int FindProjectileIndex(string name) => Array.FindIndex(projectilePrefabs, p => p.name == name);
     }
 
     public static partial class EntityStateCatalog
@@ -310,32 +234,21 @@ namespace RoR2
         {
             stateTypes = types.Where(t => t != null).Distinct().ToArray();
         }
-
-        public static int GetStateIndex(Type type) => Array.IndexOf(stateTypes, type);
-
-        public static Type GetStateType(int index) => index >= 0 && index < stateTypes.Length ? stateTypes[index] : null;
-
-        public static bool IsRegistered(Type type) => Array.IndexOf(stateTypes, type) >= 0;
     }
 
     public static partial class GameEndingCatalog
     {
         private static GameEndingDef[] gameEndingDefs = new GameEndingDef[0];
 
-        public static IEnumerable<GameEndingDef> allGameEndingDefs => gameEndingDefs;
-
         public static void SetGameEndingDefs(GameEndingDef[] defs)
         {
             gameEndingDefs = defs.Where(d => d).ToArray();
         }
-
-        public static GameEndingDef FindGameEndingDef(string name) => gameEndingDefs.FirstOrDefault(d => d.cachedName == name);
     }
 
     public partial class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public int currentSkinIndex = -1;
         public CharacterModel characterModel;
 
         private void Awake()
@@ -346,7 +259,6 @@ namespace RoR2
 
     public partial class SkinDef : ScriptableObject
     {
-        public SkinDef[] baseSkins = new SkinDef[0];
         public Sprite icon;
         public string nameToken;
         public UnlockableDef unlockableDef;
@@ -359,36 +271,8 @@ namespace RoR2
     {
         public partial struct KeyAssetRuleGroup
         {
-            public UnityEngine.Object keyAsset;
-            public DisplayRuleGroup displayRuleGroup;
         }
 
         public KeyAssetRuleGroup[] keyAssetRuleGroups = new KeyAssetRuleGroup[0];
-
-        public void GenerateRuntimeValues()
-        {
-        }
-    }
-
-    public partial struct DisplayRuleGroup
-    {
-        public ItemDisplayRule[] rules;
-        public bool isEmpty => rules == null || rules.Length == 0;
-    }
-
-    public enum ItemDisplayRuleType
-    {
-        ParentedPrefab,
-        LimbMask
-    }
-
-    public partial struct ItemDisplayRule
-    {
-        public ItemDisplayRuleType ruleType;
-        public GameObject followerPrefab;
-        public string childName;
-        public Vector3 localPos;
-        public Vector3 localAngles;
-        public Vector3 localScale;
     }
 }

@@ -16,16 +16,13 @@ namespace RoR2
 
         public GameObject bodyPrefab;
         public TeamIndex teamIndex = TeamIndex.Neutral;
-        public bool spawnOnStart;
         public bool destroyOnBodyDeath = true;
         private GameObject bodyInstanceObject;
 
         public event Action<CharacterBody> onBodyStart;
         public event Action onBodyDeath;
 
-        public bool hasBody => GetBody();
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
-        public CharacterAI.BaseAI[] aiComponents => GetComponents<CharacterAI.BaseAI>();
 
         private void OnEnable()
         {
@@ -41,8 +38,6 @@ namespace RoR2
         {
             onStartGlobal?.Invoke(this);
         }
-
-        public GameObject GetBodyObject() => bodyInstanceObject ? bodyInstanceObject : null;
 
         public CharacterBody GetBody() => bodyInstanceObject ? bodyInstanceObject.GetComponent<CharacterBody>() : null;
 

@@ -44,8 +44,6 @@ namespace RoR2.ContentManagement
             }
         }
 
-        public string GetAssetName(T asset) => nameProvider(asset);
-
         public T Find(string name) => assets.FirstOrDefault(a => nameProvider(a) == name);
 
         public bool Contains(T asset) => assets.Contains(asset);
@@ -101,7 +99,6 @@ namespace RoR2.ContentManagement
 
     public partial struct LoadStaticContentAsyncArgs
     {
-        public IProgress<float> progressReceiver;
         public float progress;
 
         public void ReportProgress(float value) => progress = value;

@@ -10,7 +10,6 @@ namespace RoR2
     {
         public static readonly Language english = new Language("en");
         public static Language currentLanguage => english;
-        public static string currentLanguageName => currentLanguage.name;
 
         public readonly string name;
         private readonly Dictionary<string, string> strings = new Dictionary<string, string>();
@@ -28,8 +27,6 @@ namespace RoR2
             }
         }
 
-        public bool TokenIsRegistered(string token) => token != null && strings.ContainsKey(token);
-
         public string GetLocalizedStringByToken(string token)
         {
             if (token == null)
@@ -39,19 +36,11 @@ namespace RoR2
             return strings.TryGetValue(token, out string text) ? text : token;
         }
 
-        public string GetLocalizedFormattedStringByToken(string token, params object[] args) =>
-            string.Format(GetLocalizedStringByToken(token), args);
-
         public static void AddString(string token, string text) => english.SetStringByToken(token, text);
 
         public static string GetString(string token) => currentLanguage.GetLocalizedStringByToken(token);
 
         public static string GetString(string token, string language) => english.GetLocalizedStringByToken(token);
-
-        public static string GetStringFormatted(string token, params object[] args) =>
-            currentLanguage.GetLocalizedFormattedStringByToken(token, args);
-
-        public static bool IsTokenInvalid(string token) => !english.TokenIsRegistered(token);
 
         // The game's own strings used by the host (stand-in only).
         static Language()

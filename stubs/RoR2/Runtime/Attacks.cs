@@ -121,7 +121,6 @@ namespace RoR2
             public HurtBox hitHurtBox;
             public GameObject entityObject;
             public HurtBox.DamageModifier damageModifier;
-            public bool isSniperHit;
         }
 
         public delegate bool HitCallback(BulletAttack bulletAttack, ref BulletHit hitInfo);
@@ -143,9 +142,6 @@ namespace RoR2
         public FalloffModel falloffModel = FalloffModel.DefaultBullet;
         public LayerMask hitMask = (LayerMask)(LayerIndex.entityPrecise.mask | LayerIndex.world.mask);
         public LayerMask stopperMask = LayerIndex.world.mask;
-        public GameObject tracerEffectPrefab;
-        public GameObject hitEffectPrefab;
-        public string muzzleName = "";
         public float minSpread;
         public float maxSpread;
         public HitCallback hitCallback = DefaultHitCallbackImplementation;
@@ -285,10 +281,5 @@ namespace RoR2
         }
 
         public IEnumerable<HurtBox> GetResults() => candidates.Select(c => c.hurtBox).ToList();
-
-        public void FilterOutGameObject(GameObject gameObject)
-        {
-            candidates.RemoveAll(c => c.hurtBox.healthComponent && c.hurtBox.healthComponent.gameObject == gameObject);
-        }
     }
 }

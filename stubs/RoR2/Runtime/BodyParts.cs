@@ -14,7 +14,6 @@ namespace RoR2
             public bool wasDown;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             // One frame of input: call once per frame with the button's state.
             public void PushState(bool newState)
@@ -30,8 +29,6 @@ namespace RoR2
         public ButtonState skill4;
         public ButtonState jump;
         public ButtonState sprint;
-        public ButtonState interact;
-        public ButtonState activateEquipment;
         public Vector3 moveVector;
         Vector3 _aimDirection;
         CharacterBody _body;
@@ -53,29 +50,12 @@ namespace RoR2
         }
 
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
-
-        // Stand-in: pushes one frame of button states (call once per frame).
-        public void PushButtons(bool skill1Down, bool skill2Down, bool skill3Down, bool skill4Down, bool jumpDown = false, bool sprintDown = false)
-        {
-            skill1.PushState(skill1Down);
-            skill2.PushState(skill2Down);
-            skill3.PushState(skill3Down);
-            skill4.PushState(skill4Down);
-            jump.PushState(jumpDown);
-            sprint.PushState(sprintDown);
-        }
     }
 
     public partial class ModelLocator : MonoBehaviour
     {
         public Transform _modelTransform;
         public Transform modelBaseTransform;
-        public bool autoUpdateModelTransform = true;
-        public bool dontDetatchFromParent;
-        public bool noCorpse;
-        public bool dontReleaseModelOnDeath;
-        public bool normalizeToFloor;
-        public bool preserveModel;
 
         public Transform modelTransform
         {
@@ -100,12 +80,10 @@ namespace RoR2
             public Material defaultMaterial;
             public ShadowCastingMode defaultShadowCastingMode;
             public bool ignoreOverlays;
-            public bool hideOnDeath;
         }
 
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
-        public bool autoPopulateLightInfos = true;
         public ItemDisplayRuleSet itemDisplayRuleSet;
         SkinnedMeshRenderer _mainSkinnedMeshRenderer;
         public VisibilityLevel visibility = VisibilityLevel.Visible;
@@ -178,7 +156,6 @@ namespace RoR2
         public HealthComponent _healthComponent;
         public HurtBoxGroup hurtBoxGroup;
         public bool isBullseye;
-        public bool isSniperTarget;
         public DamageModifier damageModifier;
         public short indexInGroup = -1;
 
@@ -270,11 +247,7 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public SerializableEntityStateType hurtState;
-        public float hitThreshold = 0.1f;
-        public bool canBeHitStunned = true;
         public bool canBeStunned = true;
-        public bool canBeFrozen = true;
 
         public void SetStun(float duration)
         {
@@ -326,12 +299,6 @@ public partial class ChildLocator : MonoBehaviour
     public Transform FindChild(string childName) => FindChild(FindChildIndex(childName));
 
     public Transform FindChild(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
-
-    public GameObject FindChildGameObject(string childName)
-    {
-        Transform child = FindChild(childName);
-        return child ? child.gameObject : null;
-    }
 
     public T FindChildComponent<T>(string childName) where T : Component
     {

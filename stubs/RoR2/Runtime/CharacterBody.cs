@@ -11,19 +11,11 @@ namespace RoR2
         None = -1
     }
 
-    public enum BuffIndex
-    {
-        None = -1
-    }
-
     public partial class BuffDef : ScriptableObject
     {
-        public BuffIndex buffIndex = BuffIndex.None;
         public Color buffColor = Color.white;
         public bool canStack;
         public bool isDebuff;
-        public bool isCooldown;
-        public bool isHidden;
         public Sprite iconSprite;
     }
 
@@ -53,13 +45,6 @@ namespace RoR2
             IgnoreFallDamage = 1u << 0
         }
 
-        public enum HullClassification
-        {
-            Human,
-            Golem,
-            BeetleQueen
-        }
-
         class TimedBuff
         {
             public BuffDef buffDef;
@@ -74,15 +59,10 @@ namespace RoR2
         public Texture portraitIcon;
         public Color bodyColor = Color.white;
         public GameObject _defaultCrosshairPrefab;
-        public bool hideCrosshair;
         public GameObject preferredPodPrefab;
         public BodyIndex bodyIndex = BodyIndex.None;
-        public HullClassification hullClassification;
-        public bool isChampion;
         public Transform aimOriginTransform;
         public Transform coreTransform;
-        public bool rootMotionInMainState;
-        public float mainRootSpeed;
         public BodyFlags bodyFlags;
         public GameObject masterObject;
         bool _isPlayerControlled;
@@ -99,7 +79,6 @@ namespace RoR2
         public float baseArmor;
         public int baseJumpCount = 1;
         public float sprintingSpeedMultiplier = 1.45f;
-        public bool autoCalculateLevelStats = true;
         public float levelMaxHealth;
         public float levelRegen;
         public float levelMaxShield;
@@ -304,19 +283,7 @@ namespace RoR2
             AddBuff(buffDef);
         }
 
-        public void ClearTimedBuffs(BuffDef buffDef)
-        {
-            for (int i = timedBuffs.Count - 1; i >= 0; i--)
-            {
-                if (timedBuffs[i].buffDef != buffDef) continue;
-                timedBuffs.RemoveAt(i);
-                RemoveBuff(buffDef);
-            }
-        }
-
         public bool HasBuff(BuffDef buffDef) => buffDef && buffs.ContainsKey(buffDef);
-
-        public int GetBuffCount(BuffDef buffDef) => buffDef && buffs.TryGetValue(buffDef, out int count) ? count : 0;
 
         // Stand-in: the buffs on the body with their stack counts.
         public IReadOnlyDictionary<BuffDef, int> buffCounts => buffs;

@@ -50,8 +50,6 @@ namespace RoR2
             return combo;
         }
 
-        public bool HasFlag(DamageType flag) => (damageType & flag) != 0;
-
         public override string ToString() => damageType + "/" + damageSource;
     }
 

@@ -41,22 +41,14 @@ namespace RoR2
             }
             lastSpawned = effect;
         }
-
-        public static void SimpleEffect(GameObject effectPrefab, Vector3 position, Quaternion rotation, bool transmit)
-        {
-            SpawnEffect(effectPrefab, new EffectData { origin = position, rotation = rotation }, transmit);
-        }
     }
 
     public partial class EffectComponent : MonoBehaviour
     {
         public EffectIndex effectIndex = EffectIndex.Invalid;
         public EffectData effectData;
-        public bool positionAtReferencedTransform;
-        public bool parentToReferencedTransform;
         public bool applyScale;
         public string soundName;
-        public bool disregardZScale;
     }
 
     public partial class VFXAttributes : MonoBehaviour
@@ -68,22 +60,12 @@ namespace RoR2
             Always
         }
 
-        public enum VFXIntensity
-        {
-            Low,
-            Medium,
-            High
-        }
-
         public VFXPriority vfxPriority;
-        public VFXIntensity vfxIntensity;
     }
 
     public partial class ShakeEmitter : MonoBehaviour
     {
         public float duration = 1f;
         public float radius = 10f;
-        public bool scaleShakeRadiusWithLocalScale;
-        public bool amplitudeTimeDecay = true;
     }
 }

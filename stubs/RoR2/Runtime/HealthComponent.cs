@@ -10,7 +10,6 @@ namespace RoR2
         public float shield;
         public float barrier;
         public bool godMode;
-        public bool dontShowHealthbar;
         bool initialized;
         bool dead;
         float lastHitTime = float.NegativeInfinity;

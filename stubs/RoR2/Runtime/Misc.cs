@@ -12,12 +12,7 @@ namespace RoR2
         public static readonly LayerIndex entityPrecise = new LayerIndex(9);
         public static readonly LayerIndex projectile = new LayerIndex(10);
         public static readonly LayerIndex world = new LayerIndex(11);
-        public static readonly LayerIndex debris = new LayerIndex(12);
         public static readonly LayerIndex collideWithCharacterHullOnly = new LayerIndex(13);
-        public static readonly LayerIndex noCollision = new LayerIndex(14);
-        public static readonly LayerIndex fakeActor = new LayerIndex(15);
-        public static readonly LayerIndex ragdoll = new LayerIndex(16);
-        public static readonly LayerIndex pickups = new LayerIndex(17);
 
         readonly int index;
 
@@ -51,8 +46,6 @@ namespace RoR2
         {
             return forward.sqrMagnitude > 1e-10f ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
         }
-
-        public static bool HasEffectiveAuthority(GameObject gameObject) => true;
     }
 
     public static partial class AnimationParameters
@@ -116,12 +109,11 @@ namespace RoR2
     }
 }
 
+// Orb, PointSoundManager and NodeGraph stay empty: the mod imports their namespaces and uses no member.
 namespace RoR2.Orbs
 {
     public abstract partial class Orb
     {
-        public Vector3 origin;
-        public HurtBox target;
     }
 }
 
@@ -129,7 +121,6 @@ namespace RoR2.Audio
 {
     public static partial class PointSoundManager
     {
-        public static uint EmitSoundLocal(uint soundEvent, Vector3 position) => 0u;
     }
 }
 

@@ -87,9 +87,6 @@ namespace RoR2.Projectile
         public GameObject owner;
         public float procCoefficient = 1f;
         public ProcChainMask procChainMask;
-        public bool allowPrediction = true;
-        public bool cannotBeDeleted;
-        public string startSound;
         public ProjectileGhostController ghost;
         Vector3 lastPosition;
         bool tracking;
@@ -238,8 +235,6 @@ namespace RoR2.Projectile
         public bool destroyWhenNotAlive = true;
         public bool destroyOnWorld;
         public GameObject impactEffect;
-        public string hitSoundString;
-        public string enemyHitSoundString;
         bool alreadyReached;
 
         public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
@@ -285,8 +280,6 @@ namespace RoR2.Projectile
     {
         public bool ignoreCharacters;
         public bool ignoreWorld;
-        public bool alignNormals = true;
-        public string stickSoundString;
         Transform stuckTransform;
         Vector3 localPosition;
         Quaternion localRotation;

@@ -101,8 +101,6 @@ namespace RoR2
         public bool mustKeyPress => skillDef && skillDef.mustKeyPress;
         public bool isCombatSkill => skillDef && skillDef.isCombatSkill;
         public bool beginSkillCooldownOnSkillEnd => skillDef && skillDef.beginSkillCooldownOnSkillEnd;
-        public float finalRechargeInterval => CalculateFinalRechargeInterval();
-        public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
 
         public string skillNameToken => skillDef ? skillDef.skillNameToken : "";
         public string skillDescriptionToken => skillDef ? skillDef.skillDescriptionToken : "";
@@ -172,14 +170,6 @@ namespace RoR2
                 _stock = saved.stock;
                 rechargeStopwatch = saved.rechargeStopwatch;
             }
-        }
-
-        // Stand-in: changes the slot's own (loadout) skill, e.g. when a variant is chosen.
-        public void SetBaseSkill(SkillDef newBaseSkill)
-        {
-            baseSkill = newBaseSkill;
-            if (!assigned) EnsureAssigned();
-            else SetSkillInternal(PickSkillDef());
         }
 
         public void SetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
@@ -271,8 +261,6 @@ namespace RoR2
             _stock = maxStock;
         }
 
-        public void AddOneStock() => stock = Mathf.Min(maxStock, stock + 1);
-
         public void DeductStock(int count) => stock = Mathf.Max(0, stock - count);
 
         public bool IsReady() => skillDef && stock >= requiredStock;
@@ -317,7 +305,6 @@ namespace RoR2
             public bool enabled;
             public string skillNameToken;
             public string skillDescriptionToken;
-            public string keywordToken;
             public Sprite icon;
         }
 
@@ -329,8 +316,6 @@ namespace RoR2
 
         public GenericSkill[] allSkills => GetComponents<GenericSkill>();
 
-        public int skillSlotCount => allSkills.Length;
-
         public GenericSkill GetSkill(SkillSlot slot)
         {
             switch (slot)
@@ -341,37 +326,6 @@ namespace RoR2
                 case SkillSlot.Special: return special;
                 default: return null;
             }
-        }
-
-        public SkillSlot FindSkillSlot(GenericSkill skill)
-        {
-            if (!skill) return SkillSlot.None;
-            if (skill == primary) return SkillSlot.Primary;
-            if (skill == secondary) return SkillSlot.Secondary;
-            if (skill == utility) return SkillSlot.Utility;
-            if (skill == special) return SkillSlot.Special;
-            return SkillSlot.None;
-        }
-
-        public GenericSkill FindSkill(string skillName)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.skillName == skillName) return skill;
-            return null;
-        }
-
-        public GenericSkill FindSkillByDef(SkillDef skillDef)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.skillDef == skillDef) return skill;
-            return null;
-        }
-
-        public GenericSkill FindSkillByFamilyName(string familyName)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.skillFamily && skill.skillFamily.name == familyName) return skill;
-            return null;
         }
     }
 }
@@ -395,7 +349,6 @@ namespace RoR2.Skills
         public int stockToConsume = 1;
         public bool resetCooldownTimerOnUse;
         public bool fullRestockOnAssign = true;
-        public bool dontAllowPastMaxStocks;
         public bool beginSkillCooldownOnSkillEnd;
         public bool isCombatSkill = true;
         public bool canceledFromSprinting;
@@ -404,9 +357,6 @@ namespace RoR2.Skills
         public bool mustKeyPress;
         public bool attackSpeedBuffsRestockSpeed;
         public float attackSpeedBuffsRestockSpeed_Multiplier = 1f;
-        public int skillIndex = -1;
-
-        public string skillNameTokenOrName => string.IsNullOrEmpty(skillNameToken) ? skillName : skillNameToken;
     }
 
     public partial class SkillFamily : ScriptableObject
@@ -417,20 +367,11 @@ namespace RoR2.Skills
             public SkillDef skillDef;
             public UnlockableDef unlockableDef;
             public string unlockableName;
-            public object viewableNode;
         }
 
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;
-        public int catalogIndex = -1;
 
         public SkillDef defaultSkillDef => variants != null && defaultVariantIndex < variants.Length ? variants[defaultVariantIndex].skillDef : null;
-
-        public int GetVariantIndex(string skillName)
-        {
-            for (int i = 0; i < variants.Length; i++)
-                if (variants[i].skillDef && variants[i].skillDef.skillName == skillName) return i;
-            return -1;
-        }
     }
 }

@@ -27,11 +27,6 @@ namespace RoR2
             return teamIndex >= 0 && teamIndex < TeamIndex.Count && (a & (1 << (int)teamIndex)) != 0;
         }
 
-        public void AddTeam(TeamIndex teamIndex)
-        {
-            if (teamIndex >= 0 && teamIndex < TeamIndex.Count) a |= (byte)(1 << (int)teamIndex);
-        }
-
         public void RemoveTeam(TeamIndex teamIndex)
         {
             if (teamIndex >= 0 && teamIndex < TeamIndex.Count) a &= (byte)~(1 << (int)teamIndex);
@@ -46,14 +41,11 @@ namespace RoR2
 
         // Every team but the given one (no friendly fire).
         public static TeamMask GetUnprotectedTeams(TeamIndex teamIndex) => AllExcept(teamIndex);
-
-        public static TeamMask GetEnemyTeams(TeamIndex teamIndex) => AllExcept(teamIndex);
     }
 
     public partial class TeamComponent : MonoBehaviour
     {
         static readonly List<TeamComponent>[] members = NewMemberLists();
-        static readonly List<TeamComponent> noMembers = new List<TeamComponent>();
 
         [SerializeField]
         public TeamIndex _teamIndex = TeamIndex.None;
@@ -94,11 +86,6 @@ namespace RoR2
             if (!listed) return;
             members[(int)_teamIndex].Remove(this);
             listed = false;
-        }
-
-        public static IReadOnlyList<TeamComponent> GetTeamMembers(TeamIndex teamIndex)
-        {
-            return teamIndex >= 0 && teamIndex < TeamIndex.Count ? members[(int)teamIndex] : noMembers;
         }
 
         public static TeamIndex GetObjectTeam(GameObject gameObject)
