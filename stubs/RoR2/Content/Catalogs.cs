@@ -1,5 +1,5 @@
-// Stand-in for the game (RoR2): the content catalogs (bodies, masters, survivors, skills, states, buffs, effects,
-// unlockables, projectiles) filled from the loaded content packs, and the definitions only they hold.
+// Stand-in for the game (RoR2): the content catalogs (bodies, masters, survivors, states, effects, unlockables)
+// filled from the loaded content packs, and the definitions only they hold.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,16 +146,6 @@ namespace RoR2
         }
     }
 
-    public static partial class BuffCatalog
-    {
-        private static BuffDef[] buffDefs = new BuffDef[0];
-
-        public static void SetBuffDefs(BuffDef[] defs)
-        {
-            buffDefs = defs.Where(d => d).ToArray();
-        }
-    }
-
     public static partial class EffectCatalog
     {
         private static EffectDef[] entries = new EffectDef[0];
@@ -202,28 +192,6 @@ namespace RoR2
             (int)index >= 0 && (int)index < unlockableDefs.Length ? unlockableDefs[(int)index] : null;
     }
 
-    public static partial class SkillCatalog
-    {
-        private static SkillDef[] skillDefs = new SkillDef[0];
-        private static SkillFamily[] skillFamilies = new SkillFamily[0];
-
-        public static void SetSkillDefs(SkillDef[] defs, SkillFamily[] families)
-        {
-            skillDefs = defs.Where(d => d).ToArray();
-            skillFamilies = families.Where(f => f).ToArray();
-        }
-    }
-
-    public static partial class ProjectileCatalog
-    {
-        private static GameObject[] projectilePrefabs = new GameObject[0];
-
-        public static void SetProjectilePrefabs(GameObject[] prefabs)
-        {
-            projectilePrefabs = prefabs.Where(p => p).ToArray();
-        }
-    }
-
     public static partial class EntityStateCatalog
     {
         private static Type[] stateTypes = new Type[0];
@@ -233,16 +201,6 @@ namespace RoR2
         public static void SetStateTypes(Type[] types)
         {
             stateTypes = types.Where(t => t != null).Distinct().ToArray();
-        }
-    }
-
-    public static partial class GameEndingCatalog
-    {
-        private static GameEndingDef[] gameEndingDefs = new GameEndingDef[0];
-
-        public static void SetGameEndingDefs(GameEndingDef[] defs)
-        {
-            gameEndingDefs = defs.Where(d => d).ToArray();
         }
     }
 

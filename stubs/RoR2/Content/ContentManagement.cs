@@ -139,14 +139,9 @@ namespace RoR2.ContentManagement
 
         public static IEnumerable<GameObject> bodyPrefabs => allLoadedContentPacks.SelectMany(p => p.bodyPrefabs);
         public static IEnumerable<GameObject> masterPrefabs => allLoadedContentPacks.SelectMany(p => p.masterPrefabs);
-        public static IEnumerable<GameObject> projectilePrefabs => allLoadedContentPacks.SelectMany(p => p.projectilePrefabs);
         public static IEnumerable<GameObject> networkedObjectPrefabs => allLoadedContentPacks.SelectMany(p => p.networkedObjectPrefabs);
-        public static IEnumerable<SkillDef> skillDefs => allLoadedContentPacks.SelectMany(p => p.skillDefs);
-        public static IEnumerable<SkillFamily> skillFamilies => allLoadedContentPacks.SelectMany(p => p.skillFamilies);
-        public static IEnumerable<BuffDef> buffDefs => allLoadedContentPacks.SelectMany(p => p.buffDefs);
         public static IEnumerable<UnlockableDef> unlockableDefs => allLoadedContentPacks.SelectMany(p => p.unlockableDefs);
         public static IEnumerable<SurvivorDef> survivorDefs => allLoadedContentPacks.SelectMany(p => p.survivorDefs);
-        public static IEnumerable<GameEndingDef> gameEndingDefs => allLoadedContentPacks.SelectMany(p => p.gameEndingDefs);
         public static IEnumerable<EffectDef> effectDefs => allLoadedContentPacks.SelectMany(p => p.effectDefs);
         public static IEnumerable<Type> entityStateTypes => allLoadedContentPacks.SelectMany(p => p.entityStateTypes);
 
@@ -202,14 +197,10 @@ namespace RoR2.ContentManagement
         {
             BodyCatalog.SetBodyPrefabs(bodyPrefabs.ToArray());
             MasterCatalog.SetEntries(masterPrefabs.ToArray());
-            ProjectileCatalog.SetProjectilePrefabs(projectilePrefabs.ToArray());
-            SkillCatalog.SetSkillDefs(skillDefs.ToArray(), skillFamilies.ToArray());
-            BuffCatalog.SetBuffDefs(buffDefs.ToArray());
             UnlockableCatalog.SetUnlockableDefs(unlockableDefs.ToArray());
             SurvivorCatalog.SetSurvivorDefs(survivorDefs.ToArray());
             EffectCatalog.SetEntries(effectDefs.ToArray());
             EntityStateCatalog.SetStateTypes(entityStateTypes.ToArray());
-            GameEndingCatalog.SetGameEndingDefs(gameEndingDefs.ToArray());
         }
 
         // Runs a coroutine to its end, entering nested enumerators.
