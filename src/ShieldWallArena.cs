@@ -51,9 +51,9 @@ using System.Collections.Generic; using R2API; using RoR2; using RoR2.Projectile
 			// Panels are 15° apart. The normal points outward from the centre and the tangent runs
 			// along the wall.
 			for (int i = 0; i < SegmentCount; i++) { float angle = i * Mathf.PI * 2f / SegmentCount; Vector3 normal = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle)); Vector3 tangent = Vector3.Cross(Vector3.up, normal); Vector3 position = transform.position + normal * ShieldWallArena.Radius; position.y = SamplePanelGround(position);
-				// Ground is also sampled at both panel ends, and the panel sits on the highest of
+				// Ground is also sampled at both panel ends, and the panel sits on the lowest of
 				// the three samples.
-				for (int side = -1; side <= 1; side += 2) { Vector3 sample = transform.position + normal * ShieldWallArena.Radius + tangent * (segmentLength * 0.5f * side); position.y = Mathf.Max(position.y, SamplePanelGround(sample)); }
+				for (int side = -1; side <= 1; side += 2) { Vector3 sample = transform.position + normal * ShieldWallArena.Radius + tangent * (segmentLength * 0.5f * side); position.y = Mathf.Min(position.y, SamplePanelGround(sample)); }
 				// The panel reaches from 0.5 below that ground to 8 above whichever is higher, the
 				// ground or the arena origin.
 				float panelBottom = position.y - 0.5f, panelTop = Mathf.Max(position.y, transform.position.y) + 8f;

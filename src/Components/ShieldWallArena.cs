@@ -167,14 +167,14 @@ namespace SpartanMod.Survivors.Spartan.Components
                 Vector3 position = transform.position + outward * Radius;
                 position.y = SamplePanelGround(position);
 
-                // Sampling only the centre underestimates terrain along a chord.
-                // Its two edges together are a practical upper bound for one
+                // Sampling only the centre misses terrain that drops along a chord.
+                // The lowest of the centre and its two edges sets the bottom of one
                 // fifteen-degree flat segment, and prevents slope gaps.
                 Vector3 tangent = Vector3.Cross(Vector3.up, outward);
                 for (int side = -1; side <= 1; side += 2)
                 {
                     Vector3 edge = transform.position + outward * Radius + tangent * (segmentWidth * 0.5f * side);
-                    position.y = Mathf.Max(position.y, SamplePanelGround(edge));
+                    position.y = Mathf.Min(position.y, SamplePanelGround(edge));
                 }
 
                 float bottom = position.y - 0.5f;

@@ -46,7 +46,7 @@ namespace SpartanMod.Survivors.Spartan.Components
                 {
                     Object.DestroyImmediate(collider);
                 }
-                foreach (ParticleSystem particleSystem in effect.GetComponentsInChildren<ParticleSystem>())
+                foreach (ParticleSystem particleSystem in effect.GetComponentsInChildren<ParticleSystem>(true))
                 {
                     ParticleSystem.MainModule main = particleSystem.main;
                     // Apply later runs Gold on this tint: its maximum channel is 1, so it becomes
