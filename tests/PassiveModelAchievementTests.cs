@@ -1,5 +1,5 @@
-// Jobs 9-14 and the config file: Aegis, the armor buff's stat hook, the custom model, the walk-animation
-// damping, the AI master and the mastery achievement, run through the plug-in as the example starts it.
+// Aegis, the armor buff's stat hook, the custom model, the walk-animation damping, the AI master, the
+// mastery achievement and the config file, run through the plug-in as the example starts it.
 using System.IO;
 using System.Linq;
 using EntityStates;

@@ -1,4 +1,4 @@
-// Issue 3: Spear Throw (primary) and Shield Bash (secondary), played through the mod as the example host runs it.
+// Spear Throw (primary) and Shield Bash (secondary), played through the mod as the example host runs it.
 using System.Linq;
 using R2API;
 using RoR2;

@@ -1,4 +1,4 @@
-// Issue 2: the plug-in loads and registers the Spartan, its text and its select screen, and a run starts.
+// The plug-in loads and registers the Spartan, its text and its select screen, and a run starts.
 using System.IO;
 using System.Linq;
 using EntityStates;

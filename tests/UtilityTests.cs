@@ -1,4 +1,4 @@
-// Job 7, the utility: Shield Advance picks Shield Slam or Shield Charge by the aim, played through the host.
+// The utility: Shield Advance picks Shield Slam or Shield Charge by the aim, played through the host.
 using System.Collections.Generic;
 using System.Linq;
 using RoR2;
