@@ -33,7 +33,7 @@ namespace SpartanMod.Survivors.Spartan.Components {
             rack.transform.localPosition = new Vector3(0.08f, 0.4f, -0.24f);
             rack.transform.localRotation = Quaternion.Euler(0f, 0f, -30f);
 
-            var model_ = SpartanAssets.spearProjectilePrefab.GetComponent<ProjectileController>().ghostPrefab;
+            var ghostPrefab = SpartanAssets.spearProjectilePrefab.GetComponent<ProjectileController>().ghostPrefab;
             characterModel = parent.GetComponent<CharacterModel>();
             var renderers = new List<CharacterModel.RendererInfo>();
             var layer = parent.gameObject.layer;
@@ -46,7 +46,7 @@ namespace SpartanMod.Survivors.Spartan.Components {
                 spear.transform.localScale = Vector3.one * .64f;
                 spear.transform.localPosition = new Vector3((i - 1) * .08f, 0f, 0f);
                 spear.transform.localRotation = Quaternion.Euler(-90f, 0f, (i - 1) * 2f);
-                foreach (Transform child in model_.transform) {
+                foreach (Transform child in ghostPrefab.transform) {
                     var visual = Instantiate(child.gameObject, spear.transform, false);
                     visual.SetActive(true);
                     foreach (var t in visual.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = layer;

@@ -18,10 +18,10 @@ namespace SpartanMod.Survivors.Spartan.Components {
 
         void RefreshEnemies() {
             if (!motor || !body || !body.teamComponent) return;
-            var orig = TeamMask.GetUnprotectedTeams(body.teamComponent.teamIndex);
+            var enemyTeams = TeamMask.GetUnprotectedTeams(body.teamComponent.teamIndex);
             var ignored = new List<Rigidbody>(motor.ignoredRigidbodies ?? new Rigidbody[0]);
             foreach (var enemy in CharacterBody.readOnlyInstancesList) {
-                if (!enemy || enemy == body || !enemy.teamComponent || !orig.HasTeam(enemy.teamComponent.teamIndex)) continue;
+                if (!enemy || enemy == body || !enemy.teamComponent || !enemyTeams.HasTeam(enemy.teamComponent.teamIndex)) continue;
                 foreach (var rigidbody in enemy.GetComponentsInChildren<Rigidbody>()) {
                     if (!rigidbody || ignored.Contains(rigidbody)) continue;
                     ignored.Add(rigidbody);

@@ -68,8 +68,8 @@ namespace SpartanMod.Survivors.Spartan.Components
                 var alpha = Mathf.Sin(phase * Mathf.PI) * intensity * .48f;
                 for (var pointIndex = 0; pointIndex < windPoints.Length; pointIndex++)
                 {
-                    var normal = pointIndex / (float)(windPoints.Length - 1);
-                    var trail = phase * 2.5f + normal * 2.2f;
+                    var fraction = pointIndex / (float)(windPoints.Length - 1);
+                    var trail = phase * 2.5f + fraction * 2.2f;
                     // The radius widens from .65 towards 1.45 along the stream while z runs
                     // backwards. At phase 0 the first point is at radius .65 and z 1.6, and the
                     // last point is at trail 2.2, radius about 1.36 and z -.6.
@@ -143,7 +143,7 @@ namespace SpartanMod.Survivors.Spartan.Components
                 // With no depth writes and the transparent queue, lines that overlap blend
                 // together instead of hiding each other.
                 if (material.HasProperty("_ZWrite")) material.SetInt("_ZWrite", 0);
-                material.renderQueue = 3000;
+                material.renderQueue = (int)RenderQueue.Transparent;
             }
             return material;
         }
@@ -210,11 +210,11 @@ namespace SpartanMod.Survivors.Spartan.Components
             {
                 // Example: with a lifetime of .2 and an age of .1, the progress is .5. The ring
                 // scale is then .56, the sweep points straight ahead, and the alpha is .325.
-                var normal = Mathf.Clamp01(age / lifetime);
-                if (landing) transform.localScale = Vector3.one * Mathf.Lerp(.12f, 1f, normal);
-                if (sweep) sweep.SetPosition(1, Point(8f, Mathf.Lerp(-100f, 100f, normal), 0f));
-                foreach (var line in lines) line.startColor = line.endColor = new Color(1f, .72f, .22f, (1f - normal) * .65f);
-                if (normal >= 1f) Destroy(gameObject);
+                var progress = Mathf.Clamp01(age / lifetime);
+                if (landing) transform.localScale = Vector3.one * Mathf.Lerp(.12f, 1f, progress);
+                if (sweep) sweep.SetPosition(1, Point(8f, Mathf.Lerp(-100f, 100f, progress), 0f));
+                foreach (var line in lines) line.startColor = line.endColor = new Color(1f, .72f, .22f, (1f - progress) * .65f);
+                if (progress >= 1f) Destroy(gameObject);
             }
         }
     }

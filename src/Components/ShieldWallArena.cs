@@ -179,8 +179,7 @@ namespace SpartanMod.Survivors.Spartan.Components
 
                 float bottom = position.y - 0.5f;
                 float top = Mathf.Max(position.y, transform.position.y) + 8f;
-                GameObject mount = new GameObject("ShieldCollisionMount");
-                mount.name = "ShieldWallPanel" + i;
+                GameObject mount = new GameObject("ShieldWallPanel" + i);
                 mount.transform.SetParent(transform, true);
                 mount.transform.position = new Vector3(position.x, (bottom + top) * 0.5f, position.z);
                 mount.transform.rotation = Quaternion.LookRotation(outward);
@@ -188,10 +187,10 @@ namespace SpartanMod.Survivors.Spartan.Components
 
                 float locallyCoveredHeight = top - bottom;
                 float verticalStep = 3.003333f;
-                int repeatedCleaveCount = Mathf.Max(3, Mathf.FloorToInt(locallyCoveredHeight / verticalStep + 0.001f));
-                for (int cleave = 0; cleave < repeatedCleaveCount; cleave++)
+                int rowCount = Mathf.Max(3, Mathf.FloorToInt(locallyCoveredHeight / verticalStep + 0.001f));
+                for (int row = 0; row < rowCount; row++)
                 {
-                    float y = bottom + verticalStep * (cleave + 0.5f);
+                    float y = bottom + verticalStep * (row + 0.5f);
                     Vector3 panelPosition = new Vector3(position.x, y, position.z);
                     Matrix4x4 visible = transform.worldToLocalMatrix
                         * Matrix4x4.TRS(panelPosition, Quaternion.LookRotation(outward),
@@ -446,19 +445,18 @@ namespace SpartanMod.Survivors.Spartan.Components
                 foreach (ShieldWallArena arena in activeArenas)
                 {
                     if (!arena || !arena.team || arena.team.teamIndex != victimTeam) continue;
-                    Vector3 effectiveSource = sourcePosition;
                     if (!TeamMask.GetUnprotectedTeams(victimTeam).HasTeam(attackerTeam)) continue;
                     arena.damageChecks++;
                     if (!arena.loggedFirstAttack)
                     {
                         arena.loggedFirstAttack = true;
-                        Debug.Log($"[Spartan] Arena incoming attack: attacker={info.attacker.name}; source={effectiveSource}; " +
+                        Debug.Log($"[Spartan] Arena incoming attack: attacker={info.attacker.name}; source={sourcePosition}; " +
                             $"victim={victim.body.corePosition}; arena={arena.transform.position}; " +
-                            $"sourceInside={arena.IsInside(effectiveSource)}; victimInside={arena.IsInside(victim.body.corePosition)}; " +
-                            $"crossesWall={arena.CrossesWall(effectiveSource, victim.body.corePosition)}");
+                            $"sourceInside={arena.IsInside(sourcePosition)}; victimInside={arena.IsInside(victim.body.corePosition)}; " +
+                            $"crossesWall={arena.CrossesWall(sourcePosition, victim.body.corePosition)}");
                     }
-                    if (arena.IsInside(victim.body.corePosition) && !arena.IsInside(effectiveSource)
-                        && arena.CrossesWall(effectiveSource, victim.body.corePosition))
+                    if (arena.IsInside(victim.body.corePosition) && !arena.IsInside(sourcePosition)
+                        && arena.CrossesWall(sourcePosition, victim.body.corePosition))
                     {
                         arena.blockedDamage++;
                         // Suppress the complete hit, including impact and
@@ -490,8 +488,7 @@ namespace SpartanMod.Survivors.Spartan.Components
                     // The first server observation is one bounded physics step
                     // behind, keeping projectiles created adjacent to the wall
                     // (including inside the barrel) from being rewound incorrectly.
-                    Rigidbody projectileBody = projectile.GetComponent<Rigidbody>();
-                    previous = current - (projectileBody ? projectileBody.velocity : Vector3.zero) * Time.fixedDeltaTime;
+                    previous = current - (body ? body.velocity : Vector3.zero) * Time.fixedDeltaTime;
                     // The projectile controller is spawned from its owner action.
                     // Never adopt a starting point that is already behind the wall
                     // while the owner is outside; hitscan never enters this path.

@@ -27,7 +27,7 @@ namespace SpartanMod.Survivors.Spartan.Components
         /// <summary>
         /// Index of the Roll entry in pairs; it stays -1 when there is none.
         /// </summary>
-        private int roll = -1;
+        private int rollIndex = -1;
 
         public static SpartanChargeAnimation Begin(Animator animator)
         {
@@ -58,10 +58,10 @@ namespace SpartanMod.Survivors.Spartan.Components
                 // If several entries are named Roll, the last one wins.
                 if (result.pairs[i].Key && result.pairs[i].Key.name == "Roll")
                 {
-                    result.roll = i;
+                    result.rollIndex = i;
                 }
             }
-            if (result.roll < 0)
+            if (result.rollIndex < 0)
             {
                 // Without a Roll slot there is nothing to override, so the temporary controller is
                 // discarded and the caller gets null.
@@ -78,8 +78,8 @@ namespace SpartanMod.Survivors.Spartan.Components
 
         public void SetDash(bool dash)
         {
-            AnimationClip original = pairs[roll].Key;
-            pairs[roll] = new KeyValuePair<AnimationClip, AnimationClip>(original,
+            AnimationClip original = pairs[rollIndex].Key;
+            pairs[rollIndex] = new KeyValuePair<AnimationClip, AnimationClip>(original,
                 dash ? SpartanVisualSetup.chargeDashClip : SpartanVisualSetup.chargeBraceClip);
             controller.ApplyOverrides(pairs);
         }

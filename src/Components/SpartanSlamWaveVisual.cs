@@ -60,7 +60,7 @@ namespace SpartanMod.Survivors.Spartan.Components
                     renderer.sharedMaterials = materials;
                 }
                 foreach(ParticleSystem particle in size.GetComponentsInChildren<ParticleSystem>(true)){
-                    var main = particle.main; main.startColor = (ParticleSystem.MinMaxGradient)new Color(1f,.72f,.22f,.6f);
+                    var main = particle.main; main.startColor = new Color(1f,.72f,.22f,.6f);
                 }
                 EffectComponent effect = wave.AddComponent<EffectComponent>(); effect.applyScale=false; effect.soundName="";
                 VFXAttributes attributes = wave.AddComponent<VFXAttributes>(); attributes.vfxPriority = VFXAttributes.VFXPriority.Always;
@@ -79,7 +79,7 @@ namespace SpartanMod.Survivors.Spartan.Components
             origin=data.origin; direction=data.rotation*Vector3.forward;
             // A genericUInt of 1 selects the 32-spear ring; any other value gives the 9-spear
             // forward row. A range of zero or less falls back to 12.
-            range=data.genericFloat; radial=data.genericUInt==1u; if(range<=0f)range=12f;
+            range=data.genericFloat; radial=data.genericUInt==1u; if(range<=0f)range=ShieldSlamShockwave.Range;
             transform.rotation=radial?Quaternion.identity:data.rotation;
             BuildSpearRow(); PositionSpears();
         }
@@ -121,14 +121,14 @@ namespace SpartanMod.Survivors.Spartan.Components
         void PositionSpears()
         {
             if(spearRows==null)return;
-            // The wave advances 32 units per second, so spacing is the lifetime in seconds: a
+            // The wave advances 32 units per second, so its lifetime in seconds is range/32: a
             // range of 12 gives 0.375.
-            float spacing = range/32f;
+            float lifetime = range/ShieldSlamShockwave.Speed;
             // At age 0 this is 0.015/0.045 ≈ 0.33, and it reaches full size at age 0.03.
             float bodyFade=Mathf.Clamp01((age+.015f)/.045f);
             // Reaches zero exactly when the wave arrives at its range; it starts shrinking 0.07 s
             // before that. The floor of 0.05 keeps the scale at 0.09 or more.
-            float tipFade=Mathf.Clamp01((spacing-age)/.07f);
+            float tipFade=Mathf.Clamp01((lifetime-age)/.07f);
             float scale=1.8f*Mathf.Max(.05f,Mathf.Min(bodyFade,tipFade));
             for(int i=0;i<spearRows.Length;i++){
                 Vector3 side=direction;
@@ -142,7 +142,7 @@ namespace SpartanMod.Survivors.Spartan.Components
                 }else{
                     // The nine forward spears are spaced 1.171875 units apart across the wave's
                     // right axis.
-                    float lateral=Mathf.Lerp(-4.6875f,4.6875f,i/(spearRows.Length-1f));
+                    float lateral=Mathf.Lerp(-ShieldSlamShockwave.HalfWidth,ShieldSlamShockwave.HalfWidth,i/(spearRows.Length-1f));
                     position=origin+direction*distance+transform.right*lateral;
                 }
                 RaycastHit hit;
@@ -160,7 +160,7 @@ namespace SpartanMod.Survivors.Spartan.Components
 
         void Update()
         {
-            age+=Time.deltaTime; distance=Mathf.Min(range,age*32f);
+            age+=Time.deltaTime; distance=Mathf.Min(range,age*ShieldSlamShockwave.Speed);
             Vector3 position=origin+(radial?Vector3.zero:direction*distance)+Vector3.up;
             RaycastHit hit;
             // The probe starts 4 units above origin height. After the +1 and -1 offsets, the wave

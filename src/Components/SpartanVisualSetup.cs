@@ -231,11 +231,11 @@ static void ApplyGameMaterials(Renderer[] renderers, Material lightingTemplate) 
                 // override color, texture, emission and transparency.
                 replacement = lightingTemplate ? new Material(lightingTemplate) : new Material(shader);
                 replacement.name = source.name + " Spartan Game";
-                replacement.renderQueue = 2000;
+                replacement.renderQueue = (int)RenderQueue.Geometry;
                 replacement.SetColor("_Color", color);
                 // A white main texture makes the surface a flat tint of the source color.
                 replacement.SetTexture("_MainTex", Texture2D.whiteTexture);
-                replacement.SetInt("_Cull", 0);
+                replacement.SetInt("_Cull", (int)CullMode.Off);
                 replacement.SetFloat("_NormalStrength", 0f);
                 replacement.SetFloat("_SpecularStrength", 0.15f);
                 replacement.SetFloat("_Fade", 1f);
