@@ -27,17 +27,17 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            const float diveWidthUnitsPerSecond = 100f;
+            const float diveUnitsPerSecond = 100f;
             // Computed on every peer from the straight-line distance: a target 50 units away gives
             // 50/100 + 3 = 3.5, so the six-second floor applies.
-            maxDiveDuration = Mathf.Max(6f, Vector3.Distance(landingTarget, characterBody.footPosition) / diveWidthUnitsPerSecond + 3f);
+            maxDiveDuration = Mathf.Max(6f, Vector3.Distance(landingTarget, characterBody.footPosition) / diveUnitsPerSecond + 3f);
             if (isAuthority)
             {
                 travelStart = characterBody.footPosition;
                 float horizontalDistance = Vector3.Distance(landingTarget, travelStart);
                 // Travel takes one second per 100 units with a 0.2 s floor, so at 50 units it
                 // lasts 0.5 s.
-                travelDuration = Mathf.Max(0.2f, horizontalDistance / diveWidthUnitsPerSecond);
+                travelDuration = Mathf.Max(0.2f, horizontalDistance / diveUnitsPerSecond);
                 // Only the horizontal part of the offset sets the height: 50 units across gives 50
                 // × 0.08 = 4, which falls inside the 3 to 6 clamp.
                 Vector3 horizontalOffset = Vector3.ProjectOnPlane(landingTarget - travelStart, Vector3.up);
@@ -73,10 +73,10 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
             if (fixedAge < travelDuration)
             {
                 // A parabolic height above the straight path to the landing point.
-                float act = Mathf.Clamp01((fixedAge + Time.fixedDeltaTime) / travelDuration);
+                float progress = Mathf.Clamp01((fixedAge + Time.fixedDeltaTime) / travelDuration);
                 // 4 × arcHeight × t × (1 − t) is zero at both ends and equals arcHeight at t =
                 // 0.5, so a 4-unit arc peaks 4 units above the midpoint.
-                Vector3 intended = Vector3.Lerp(travelStart, landingTarget, act) + Vector3.up * (4f * arcHeight * act * (1f - act));
+                Vector3 intended = Vector3.Lerp(travelStart, landingTarget, progress) + Vector3.up * (4f * arcHeight * progress * (1f - progress));
                 // Dividing the gap to the next sampled point by one tick gives the velocity that
                 // closes it in one step, capped at 140.
                 characterMotor.velocity = Vector3.ClampMagnitude((intended - characterBody.footPosition) / Mathf.Max(0.001f, Time.fixedDeltaTime), 140f);

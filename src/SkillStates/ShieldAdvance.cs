@@ -16,7 +16,7 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
             base.OnEnter();
             if (!isAuthority) return;
             bool downward = GetAimRay().direction.y < -0.5f;
-            outer.SetNextState(downward ? (EntityState)new ShieldSlam() : new ShieldCharge());
+            outer.SetNextState(downward ? new ShieldSlam() : new ShieldCharge());
         }
     }
 }

@@ -118,7 +118,6 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
                 // Clients stop here. Recording the target above still counts it for the recharge
                 // and barrier results.
                 if (!NetworkServer.active) continue;
-                DamageTypeCombo type = DamageTypeCombo.GenericSecondary;
                 Vector3 away = Vector3.ProjectOnPlane(health.transform.position - center, Vector3.up);
                 if (away.sqrMagnitude < 0.01f) away = horizontal;
                 CharacterMotor motor = health.GetComponent<CharacterMotor>(); Rigidbody body = health.GetComponent<Rigidbody>();
@@ -127,7 +126,7 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
                 // mass 1730.
                 float mass = motor ? motor.mass : body ? body.mass : 100f;
                 Vector3 force = Vector3.ClampMagnitude((away.normalized * 12f + Vector3.up * 7f) * Mathf.Max(1f, mass), 24000f);
-                DamageInfo damageInfo = new DamageInfo { attacker = gameObject, inflictor = gameObject, damage = 3f * damageStat, crit = crit, damageType = type, damageColorIndex = DamageColorIndex.Default, procCoefficient = 1f, position = hurtbox.transform.position, force = force };
+                DamageInfo damageInfo = new DamageInfo { attacker = gameObject, inflictor = gameObject, damage = 3f * damageStat, crit = crit, damageType = DamageTypeCombo.GenericSecondary, damageColorIndex = DamageColorIndex.Default, procCoefficient = 1f, position = hurtbox.transform.position, force = force };
                 damageInfo.procChainMask = default;
                 health.TakeDamage(damageInfo);
                 // Armor reduction lasts 8 seconds and is applied only when the damage was not

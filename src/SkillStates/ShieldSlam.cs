@@ -45,7 +45,7 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
         private const float WalkableGroundDot = 0.2f;
         // Descent speed; the multiplier scales the lateral steering limit.
         private const float DescentSpeed = 80f;
-        private const float DescentSpeedMultiplier = 80f / 35f;
+        private const float DescentSpeedMultiplier = DescentSpeed / 35f;
         /// <summary>
         /// Highest core height seen, from the fall tracker at entry and from every later step. It
         /// is measured on each peer and is not serialized.
@@ -99,7 +99,7 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
                 }
                 // Hop upward while keeping the current horizontal speed; force the
                 // motor off the ground for the hop so it is not snapped back down.
-                ((BaseCharacterController)characterMotor).Motor.ForceUnground(HopDuration);
+                characterMotor.Motor.ForceUnground(HopDuration);
                 // The hop adds 10 upward and keeps the current horizontal speed.
                 characterMotor.velocity = horizontalVelocity + (Vector3.up * 10f);
             }
@@ -178,7 +178,7 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
                     contact.normal.y >= WalkableGroundDot &&
                     nextFoot.y <= contact.point.y + 0.05f)
                 {
-                    ((BaseCharacterController)characterMotor).Motor.SetPosition(
+                    characterMotor.Motor.SetPosition(
                         transform.position + contact.point + Vector3.up * 0.05f - currentFoot, true);
                     StopMomentum();
                     Impact();

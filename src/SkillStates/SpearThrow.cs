@@ -47,7 +47,7 @@ namespace SpartanMod.Survivors.Spartan.SkillStates
         {
             // Attack speed only partly shortens the throw, down to a floor.
             float attackSpeed = Mathf.Max(0.1f, 1f + (attackSpeedStat - 1f) * 0.2f);
-            duration = Mathf.Max(0.18f, 0.30f / attackSpeed);
+            duration = Mathf.Max(0.18f, baseDuration / attackSpeed);
             delayBeforeFiringProjectile = duration * 0.72f;
             // Without an animator, the duration and delay are still updated and the animation is
             // skipped.
