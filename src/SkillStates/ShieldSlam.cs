@@ -9,7 +9,6 @@
 using EntityStates;
 using RoR2;
 using SpartanMod.Survivors.Spartan.Components;
-using KinematicCharacterController;
 using UnityEngine;
 using UnityEngine.Networking;
 
